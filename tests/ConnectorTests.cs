@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Security.Cryptography;
+using Xunit;
+
+namespace Ixdaria.Printing
+{
+    /// <summary>The jobs, through the classes joined as MainForm joins them.</summary>
+    public sealed class ConnectorTests
+    {
+        [Fact]
+        public void StartPairListPrintAndRevoke()
+        {
+            var disk = new Disk(Path.GetTempFileName() + ".d", d => ProtectedData.Protect(d, null, DataProtectionScope.CurrentUser), d => ProtectedData.Unprotect(d, null, DataProtectionScope.CurrentUser));
+            var pairing = new Pairing(disk); var erp = new WebClient { BaseAddress = "http://localhost:17843/" };
+            using (var server = new LocalServer(pairing, new PrintCore(disk, (r, raw) => WindowsPrinter.Check(r, raw), (r, raw) => WindowsPrinter.Spool(r, raw)), WindowsPrinter.List))
+            {
+                server.Start(); Assert.ThrowsAny<Exception>(() => new LocalServer(pairing, null, null).Start());
+                var code = pairing.Generate(); erp.Headers["Authorization"] = "Bearer " + erp.UploadString("pair", code).Split('"')[3];
+                Assert.Null(pairing.Connect(code)); Assert.Contains("\"Termica\"", erp.DownloadString("printers"));
+                // CUPS keeps each job's bytes.
+                var job = erp.UploadString("print?printer=Termica", "\u001b@Oi\n").Split(':', '}')[1];
+                Assert.Equal("\u001b@Oi\n", File.ReadAllText("/var/spool/cups/d" + job.PadLeft(5, '0') + "-001"));
+                Assert.Contains("400", Assert.Throws<WebException>(() => erp.UploadString("print?printer=Nenhuma", "Oi")).Message);
+                Assert.Throws<WebException>(() => erp.UploadString("print?printer=Termica", ""));
+                pairing.Revoke(); Assert.Contains("401", Assert.Throws<WebException>(() => erp.DownloadString("printers")).Message);
+                Assert.EndsWith("Termica\t5 bytes\tjob " + job + "\n", disk.Read("historico"));
+            }
+        }
+    }
+}

@@ -18,7 +18,6 @@ namespace Ixdaria.Printing
 
         public void Dispose() { listener.Close(); }
 
-        // Requests run on pool threads, so a hidden window keeps answering.
         private void Serve(IAsyncResult result)
         {
             HttpListenerResponse response = null;
@@ -34,7 +33,7 @@ namespace Ixdaria.Printing
                 else try { answer = new { job = core.Print(request.QueryString["printer"], body.ToArray()) }; } catch (Exception e) { answer = Fail(response, 400, e.Message); }
                 response.Close(Encoding.UTF8.GetBytes(new JavaScriptSerializer().Serialize(answer)), true);
             }
-            // Closed, or dropped by the ERP: only this request ends.
+            // Closed, or dropped by the ERP.
             catch (Exception) { response?.Abort(); }
         }
 

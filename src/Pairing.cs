@@ -12,7 +12,6 @@ namespace Ixdaria.Printing
 
         public string Generate() { var code = (BitConverter.ToUInt32(Random(4), 0) % 1000000).ToString("D6"); lock (disk) { pending = code; expires = DateTime.UtcNow.AddMinutes(5); } return code; }
 
-        // Uses the code up; the token replaces an earlier pairing's.
         public string Connect(string code)
         {
             lock (disk)

@@ -10,7 +10,7 @@ namespace Ixdaria.Printing
     public static class WindowsPrinter
     {
         [DllImport("winspool.drv", SetLastError = true)] private static extern bool OpenPrinterA(string name, out IntPtr handle, IntPtr defaults);
-        [DllImport("winspool.drv", SetLastError = true)] private static extern int StartDocPrinterA(IntPtr handle, int level, string[] info);
+        [DllImport("winspool.drv", SetLastError = true)] private static extern int StartDocPrinterA(IntPtr handle, int level, string[] docInfo);
         [DllImport("winspool.drv", SetLastError = true)] private static extern bool StartPagePrinter(IntPtr handle);
         [DllImport("winspool.drv", SetLastError = true)] private static extern bool WritePrinter(IntPtr handle, byte[] data, int count, out int written);
         [DllImport("winspool.drv", SetLastError = true)] private static extern bool EndPagePrinter(IntPtr handle);
@@ -30,7 +30,6 @@ namespace Ixdaria.Printing
             if (!OpenPrinterA(printer, out var handle, IntPtr.Zero)) throw new Win32Exception();
             try
             {
-                // DOC_INFO_1: document name, output file, datatype.
                 var job = StartDocPrinterA(handle, 1, new[] { "Ixdaria", null, "RAW" });
                 if (job == 0 || !StartPagePrinter(handle) || !WritePrinter(handle, raw, raw.Length, out _) || !EndPagePrinter(handle) || !EndDocPrinter(handle)) throw new Win32Exception();
                 return job;

@@ -1,4 +1,4 @@
-/* Stand-in for the Windows spooler, winspool.drv: hands RAW documents to CUPS, whose job id stands for the Windows one. */
+/* Stand-in for the Windows spooler, winspool.drv: RAW documents go to CUPS; its job id stands for the Windows one. */
 #include <cups/cups.h>
 
 int OpenPrinterA(char *name, char **printer, void *defaults) { *printer = strdup(name); return 1; }

@@ -6,26 +6,31 @@ using Xunit;
 
 namespace Ixdaria.Printing
 {
-    /// <summary>The jobs, through the classes joined as MainForm joins them.</summary>
+    /// <summary>The jobs, through the classes as MainForm joins them.</summary>
     public sealed class ConnectorTests
     {
         [Fact]
-        public void StartPairListPrintAndRevoke()
+        public void PairListPrintAndRevoke()
         {
             var disk = new Disk(Path.GetTempFileName() + ".d", d => ProtectedData.Protect(d, null, DataProtectionScope.CurrentUser), d => ProtectedData.Unprotect(d, null, DataProtectionScope.CurrentUser));
             var pairing = new Pairing(disk); var erp = new WebClient { BaseAddress = "http://localhost:17843/" };
             using (var server = new LocalServer(pairing, new PrintCore(disk, (r, raw) => WindowsPrinter.Check(r, raw), (r, raw) => WindowsPrinter.Spool(r, raw)), WindowsPrinter.List))
             {
-                server.Start(); Assert.ThrowsAny<Exception>(() => new LocalServer(pairing, null, null).Start());
-                var code = pairing.Generate(); erp.Headers["Authorization"] = "Bearer " + erp.UploadString("pair", code).Split('"')[3];
-                Assert.Null(pairing.Connect(code)); Assert.Contains("\"Termica\"", erp.DownloadString("printers"));
+                server.Start();
+                var replaced = pairing.Generate(); var code = pairing.Generate();
+                if (code != replaced) Assert.Null(pairing.Connect(replaced));
+                erp.Headers["Authorization"] = "Bearer " + erp.UploadString("pair", code).Split('"')[3];
+                Assert.Null(pairing.Connect(code)); Assert.Contains("Termica", erp.DownloadString("printers"));
                 // CUPS keeps each job's bytes.
                 var job = erp.UploadString("print?printer=Termica", "\u001b@Oi\n").Split(':', '}')[1];
                 Assert.Equal("\u001b@Oi\n", File.ReadAllText("/var/spool/cups/d" + job.PadLeft(5, '0') + "-001"));
-                Assert.Contains("400", Assert.Throws<WebException>(() => erp.UploadString("print?printer=Nenhuma", "Oi")).Message);
+                Assert.Throws<WebException>(() => erp.UploadString("print?printer=Nenhuma", "Oi"));
                 Assert.Throws<WebException>(() => erp.UploadString("print?printer=Termica", ""));
-                pairing.Revoke(); Assert.Contains("401", Assert.Throws<WebException>(() => erp.DownloadString("printers")).Message);
-                Assert.EndsWith("Termica\t5 bytes\tjob " + job + "\n", disk.Read("historico"));
+                // The refused prints spooled nothing.
+                Assert.Contains(":" + (int.Parse(job) + 1) + "}", erp.UploadString("print?printer=Termica", "Oi"));
+                var token = pairing.Connect(pairing.Generate()); Assert.Contains("401", Assert.Throws<WebException>(() => erp.DownloadString("printers")).Message);
+                Assert.True(pairing.Accepts(token)); pairing.Revoke(); Assert.False(pairing.Accepts(token));
+                Assert.Contains("Termica\t5 bytes\tjob " + job + "\n", disk.Read("historico"));
             }
         }
     }

@@ -56,7 +56,7 @@ namespace Ixdaria.Printing
             FormClosed += (s,e) => { server.Dispose(); tray.Dispose(); };
             // Started last, after pairing and core exist, so no request is handled by a half-built
             // form.
-            server.Start();
+            try { server.Start(); } catch { tray.Dispose(); throw; }
             status.Text = "Conector aberto neste computador. Configure a impressão pelo ERP.";
         }
     }

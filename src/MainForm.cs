@@ -30,7 +30,7 @@ namespace Ixdaria.Printing
             pairing = new Pairing(disk);
             // Check and Spool are passed as delegates so PrintCore only depends on these two calls
             // for reaching the printer.
-            var core = new PrintCore(disk, (r, raw) => WindowsPrinter.Check(r, raw), (r, raw) => WindowsPrinter.Spool(r, raw));
+            var core = new PrintCore(disk, WindowsPrinter.Check, WindowsPrinter.Spool);
             server = new LocalServer(pairing, core, WindowsPrinter.List);
             var panel = new FlowLayoutPanel { Dock=DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents=false, AutoScroll=true, Padding=new Padding(25) };
             Controls.Add(panel);

@@ -12,9 +12,9 @@ namespace Ixdaria.Printing
         [Fact]
         public void PairListPrintAndRevoke()
         {
-            var disk = new Disk(Path.GetTempFileName() + ".d", d => ProtectedData.Protect(d, null, DataProtectionScope.CurrentUser), d => ProtectedData.Unprotect(d, null, DataProtectionScope.CurrentUser));
+            var disk = new Disk(Path.GetTempFileName() + ".d", data => ProtectedData.Protect(data, null, DataProtectionScope.CurrentUser), data => ProtectedData.Unprotect(data, null, DataProtectionScope.CurrentUser));
             var pairing = new Pairing(disk); var erp = new WebClient { BaseAddress = "http://localhost:17843/" };
-            using (var server = new LocalServer(pairing, new PrintCore(disk, (r, raw) => WindowsPrinter.Check(r, raw), (r, raw) => WindowsPrinter.Spool(r, raw)), WindowsPrinter.List))
+            using (var server = new LocalServer(pairing, new PrintCore(disk, WindowsPrinter.Check, WindowsPrinter.Spool), WindowsPrinter.List))
             {
                 server.Start();
                 var replaced = pairing.Generate(); var code = pairing.Generate();

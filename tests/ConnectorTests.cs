@@ -21,6 +21,7 @@ namespace Ixdaria.Printing
                 if (code != replaced) Assert.Null(pairing.Connect(replaced));
                 erp.Headers["Authorization"] = "Bearer " + erp.UploadString("pair", code).Split('"')[3];
                 Assert.Null(pairing.Connect(code)); Assert.Contains("Termica", erp.DownloadString("printers"));
+                // CUPS keeps each job's bytes.
                 var job = erp.UploadString("print?printer=Termica", "\u001b@Oi\n").Split(':', '}')[1];
                 Assert.Equal("\u001b@Oi\n", File.ReadAllText("/var/spool/cups/d" + job.PadLeft(5, '0') + "-001"));
                 Assert.Throws<WebException>(() => erp.UploadString("print?printer=Nenhuma", "Oi"));
